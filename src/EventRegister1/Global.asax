@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="EventRegister1.MvcApplication" Language="C#" %>

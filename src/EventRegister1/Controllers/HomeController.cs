@@ -405,6 +405,17 @@ namespace EventRegister1.Controllers
 
 
         /// <summary>
+        /// 登出
+        /// </summary>
+        /// <param name="id"></param>
+        /// <returns></returns>
+        public ActionResult Logout(string id)
+        {
+            MemberHelper.Logout();
+            return RedirectToAction("Login", new { id = id });
+        }
+
+        /// <summary>
         /// 日期為星期幾
         /// </summary>
         /// <param name="date"></param>

@@ -5,9 +5,10 @@ namespace EventRegister1.Tests
     public class MemberTests
     {
         [Fact]
-        public async Task AnAnonymousVisitorIsSentFromApplyToLoginWhichLinksToTheSignInPage()
+        public async Task AnAnonymousVisitorIsSentFromTheInfoPagesLinkToLoginWhichLinksToTheSignInPage()
         {
-            var response = await Site.Get("Home/Apply/reading-2027");
+            var response = await Site.Get("home/apply/reading-2027");
+            response = await Site.Get(response.Headers.Location.ToString());
             Assert.Equal("/Home/Login/reading-2027", response.Headers.Location.ToString());
 
             var page = await Site.Page("Home/Login/reading-2027");

@@ -62,7 +62,7 @@ namespace EventRegister1.Tests
         {
             var page = await Site.Page("Home/Complete/101");
             Assert.Contains("沒有登入會員", page);
-            Assert.Contains("ReturnUrl=http%3a%2f%2f127.0.0.1%3a8080%2fhome%2fcomplete%2f101", page);
+            Assert.Contains("ReturnUrl=http%3a%2f%2f127.0.0.1%3a8080%2fHome%2fComplete%2f101", page);
         }
     }
 }

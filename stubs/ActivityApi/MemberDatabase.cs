@@ -118,12 +118,12 @@ static class MemberDatabase
     static void Answer(BinaryReader r, List<SeedMember> members, BinaryWriter w)
     {
         r.BaseStream.Position = r.ReadUInt32();
-        if (r.ReadUInt16() != 0xFFFF)
+        if (r.ReadUInt16() != 0xFFFF || r.ReadUInt16() != 10)
         {
             Error(w, "Only sp_executesql is served here.");
             return;
         }
-        r.ReadUInt32();
+        r.ReadUInt16();
         var parameters = new List<(string Name, object Value)>();
         while (r.BaseStream.Position < r.BaseStream.Length)
         {

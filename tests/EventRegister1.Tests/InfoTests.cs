@@ -18,6 +18,16 @@ namespace EventRegister1.Tests
         }
 
         [Fact]
+        public async Task InfoReusesItsConnectionsToTheApi()
+        {
+            for (int i = 0; i < 20; i++)
+                await Site.Page("Home/Info/reading-2027");
+            var open = File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                .Count(f => f[2] == "0100007F:13EC" && f[3] == "01");
+            Assert.True(open < 10, $"{open} connections to the Activity API stand-in are open");
+        }
+
+        [Fact]
         public async Task AnUnknownEventRedirectsToTheErrorPage()
         {
             var response = await Site.Get("Home/Info/no-such-event");

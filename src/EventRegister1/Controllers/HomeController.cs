@@ -16,6 +16,7 @@ namespace EventRegister1.Controllers
 {
     public class HomeController : Controller
     {
+        static readonly HttpClient httpClient = new HttpClient();
         MemberService memberservice;
         public HomeController()
         {
@@ -40,7 +41,6 @@ namespace EventRegister1.Controllers
         {
             InfoViewModel activityInfoModel = new InfoViewModel();
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/ActivityInfo/" + id;
-            HttpClient httpClient = new HttpClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpResponseMessage response = httpClient.GetAsync(url).Result;
 
@@ -83,9 +83,8 @@ namespace EventRegister1.Controllers
             if (activityInfoModel.ActivityInfo.IsShowOrtherActivity)
             {
                 string ortherurl = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/OrtherActivityInfo/" + activityInfoModel.ActivityInfo.ActivityID.ToString();
-                HttpClient httpClient1 = new HttpClient();
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpResponseMessage response1 = httpClient1.GetAsync(ortherurl).Result;
+                HttpResponseMessage response1 = httpClient.GetAsync(ortherurl).Result;
                 if (response1.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     string result = response1.Content.ReadAsStringAsync().Result;
@@ -157,7 +156,6 @@ namespace EventRegister1.Controllers
             if (!string.IsNullOrWhiteSpace(id))
             {
                 string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/" + id;
-                HttpClient httpClient = new HttpClient();
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 HttpResponseMessage response = httpClient.GetAsync(url).Result;
 
@@ -209,7 +207,6 @@ namespace EventRegister1.Controllers
             ActivityViewModel activityViewModel = new ActivityViewModel();
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/" + id;
 
-            HttpClient httpClient = new HttpClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpResponseMessage response = httpClient.GetAsync(url).Result;
 
@@ -284,7 +281,6 @@ namespace EventRegister1.Controllers
             #region Api
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/";
 
-            HttpClient httpClient = new HttpClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             List<RegisterIdentityMappingModel> IdentityMappings = new List<RegisterIdentityMappingModel>();
             if (registerViewModel.Identitys != null)
@@ -383,7 +379,6 @@ namespace EventRegister1.Controllers
             RegisterCompleteDto registerViewModel = new RegisterCompleteDto();
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/RegisterInfo/memberid/" + member.MemberID.ToString() + "/sessionid/" + id.ToString();
 
-            HttpClient httpClient = new HttpClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpResponseMessage response = httpClient.GetAsync(url).Result;
 

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using System.Text.Json;
 
@@ -8,7 +9,10 @@ namespace EventRegister1.Tests
         static async Task<JsonElement> Register(string cookie, string sessionId, string adults, string children = "0")
         {
             var form = new Dictionary<string, string> { ["SessionID"] = sessionId, ["AdultCount"] = adults, ["ChildCount"] = children, ["Identitys"] = "1", ["Sources"] = "2" };
-            var response = await Site.Post("Home/Register", form, cookie);
+            var apply = await Site.Get("Home/Apply/reading-2027", await Site.SignIn("ben"));
+            form["__RequestVerificationToken"] = (await apply.Content.ReadAsStringAsync()).Split("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"")[1].Split('"')[0];
+            var token = apply.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("__RequestVerificationToken")).Split(';')[0];
+            var response = await Site.Post("Home/Register", form, cookie == null ? token : cookie + "; " + token);
             return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
         }
 
@@ -52,6 +56,8 @@ namespace EventRegister1.Tests
         public async Task TheApisRefusalsReachTheMember()
         {
             var cookie = await Site.SignIn("cathy");
+            var withoutToken = await Site.Post("Home/Register", new Dictionary<string, string> { ["SessionID"] = "201", ["AdultCount"] = "1" }, cookie);
+            Assert.Equal(HttpStatusCode.InternalServerError, withoutToken.StatusCode);
             Assert.Equal("此場次名額已滿", Message(await Register(cookie, "102", "1")));
             Assert.True((await Register(cookie, "201", "1")).GetProperty("IsSuccessful").GetBoolean());
             Assert.Equal("您已報名過此場次", Message(await Register(cookie, "201", "1")));

@@ -243,6 +243,8 @@ namespace EventRegister1.Controllers
         /// </summary>
         /// <param name="registerViewModel"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Register(RegisterViewModel registerViewModel)
         {
             RegisterResultDto registerResultDto = new RegisterResultDto();

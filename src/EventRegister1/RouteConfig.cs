@@ -23,6 +23,14 @@ namespace EventRegister1
                 namespaces: new[] { "EventRegister1.Controllers" }
                 );
 
+            // QRCode paths open QRCode/Index when no action is given; registered before Default, which would take them.
+            routes.MapRoute(
+               name: "QRCode",
+               url: "QRCode/{action}/{id}",
+               defaults: new { controller = "QRCode", action = "Index", id = UrlParameter.Optional },
+               namespaces: new[] { "EventRegister1.Controllers" }
+               );
+
             // With no segments, the site opens Home/Apply.
             routes.MapRoute(
                 name: "Default",
@@ -30,13 +38,6 @@ namespace EventRegister1
                 defaults: new { controller = "Home", action = "Apply", id = UrlParameter.Optional },
                 namespaces: new[] { "EventRegister1.Controllers" }
             );
-            // Uses the same pattern as Default, which is registered first.
-            routes.MapRoute(
-               name: "QRCode",
-               url: "{controller}/{action}/{id}",
-               defaults: new { controller = "QRCode", action = "Index", id = UrlParameter.Optional },
-               namespaces: new[] { "EventRegister1.Controllers" }
-               );
         }
     }
 }

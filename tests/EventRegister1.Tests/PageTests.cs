@@ -14,6 +14,7 @@ namespace EventRegister1.Tests
             var page = await Site.Page("QRCode/Index/ABC123");
             Assert.Contains("src=\"data:image/png;base64,iVBORw0KGgo", page);
             Assert.Contains("<p>ABC123</p>", page);
+            Assert.Contains("src=\"data:image/png;base64,iVBORw0KGgo", await Site.Page("QRCode"));
         }
     }
 }

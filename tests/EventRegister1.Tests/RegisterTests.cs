@@ -9,7 +9,7 @@ namespace EventRegister1.Tests
         static async Task<JsonElement> Register(string cookie, string sessionId, string adults, string children = "0")
         {
             var form = new Dictionary<string, string> { ["SessionID"] = sessionId, ["AdultCount"] = adults, ["ChildCount"] = children, ["Identitys"] = "1", ["Sources"] = "2" };
-            var apply = await Site.Get("Home/Apply/reading-2027", await Site.SignIn("ben"));
+            var apply = await Site.Get("Home/Apply/reading-2027", cookie ?? await Site.SignIn("ben"));
             form["__RequestVerificationToken"] = (await apply.Content.ReadAsStringAsync()).Split("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"")[1].Split('"')[0];
             var token = apply.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("__RequestVerificationToken")).Split(';')[0];
             var response = await Site.Post("Home/Register", form, cookie == null ? token : cookie + "; " + token);

@@ -39,7 +39,7 @@ namespace EventRegister1.Controllers
         /// <returns></returns>
         public ActionResult Info(string id)
         {
-            InfoViewModel activityInfoModel = new InfoViewModel();
+            InfoViewModel infoViewModel = new InfoViewModel();
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/ActivityInfo/" + id;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpResponseMessage response = httpClient.GetAsync(url).Result;
@@ -47,51 +47,51 @@ namespace EventRegister1.Controllers
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 string result = response.Content.ReadAsStringAsync().Result;
-                activityInfoModel.ActivityInfo = JsonConvert.DeserializeObject<ActivityInfoModel>(result);
+                infoViewModel.ActivityInfo = JsonConvert.DeserializeObject<ActivityInfoModel>(result);
             }
             else
             {
                 return Redirect("https://portal.example/Home/Error");
             }
-            if (activityInfoModel.ActivityInfo.id == 0)
+            if (infoViewModel.ActivityInfo.id == 0)
             {
                 return Redirect("https://portal.example/Home/Error");
             }
-            activityInfoModel.ActivityInfo.WebBannerImage = ConfigurationManager.AppSettings["ImageUrl"] + activityInfoModel.ActivityInfo.WebBannerImage;
-            activityInfoModel.ActivityInfo.MobileBannerImage = ConfigurationManager.AppSettings["ImageUrl"] + activityInfoModel.ActivityInfo.MobileBannerImage;
-            activityInfoModel.ActivityInfo.SEOImage = ConfigurationManager.AppSettings["ImageUrl"] + activityInfoModel.ActivityInfo.SEOImage;
-            activityInfoModel.ActivityInfo.OrganizerImage = ConfigurationManager.AppSettings["ImageUrl"] + activityInfoModel.ActivityInfo.OrganizerImage;
-            activityInfoModel.ActivityInfo.RegTime = activityInfoModel.ActivityInfo.ActivityInfoRegStartDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoRegStartDate) + ") " + activityInfoModel.ActivityInfo.ActivityInfoRegStartDate.ToString("HH:mm") + " ~ " + activityInfoModel.ActivityInfo.ActivityInfoRegEndDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoRegEndDate) + ") " + activityInfoModel.ActivityInfo.ActivityInfoRegEndDate.ToString("HH:mm");
-            activityInfoModel.ActivityInfo.InfoTime = activityInfoModel.ActivityInfo.ActivityInfoTimeStartDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoTimeStartDate) + ") " + activityInfoModel.ActivityInfo.ActivityInfoTimeStartDate.ToString("HH:mm") + " ~ " + activityInfoModel.ActivityInfo.ActivityInfoTimeEndDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoTimeEndDate) + ") " + activityInfoModel.ActivityInfo.ActivityInfoTimeEndDate.ToString("HH:mm");
-            activityInfoModel.ActivityInfo.rightTime = activityInfoModel.ActivityInfo.ActivityInfoRegStartDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoRegStartDate) + ") ~ " + activityInfoModel.ActivityInfo.ActivityInfoRegEndDate.ToString("yyyy-MM-dd") + " (" + Week(activityInfoModel.ActivityInfo.ActivityInfoRegEndDate) + ") ";
-            switch (activityInfoModel.ActivityInfo.ActivityInfoTypes)
+            infoViewModel.ActivityInfo.WebBannerImage = ConfigurationManager.AppSettings["ImageUrl"] + infoViewModel.ActivityInfo.WebBannerImage;
+            infoViewModel.ActivityInfo.MobileBannerImage = ConfigurationManager.AppSettings["ImageUrl"] + infoViewModel.ActivityInfo.MobileBannerImage;
+            infoViewModel.ActivityInfo.SEOImage = ConfigurationManager.AppSettings["ImageUrl"] + infoViewModel.ActivityInfo.SEOImage;
+            infoViewModel.ActivityInfo.OrganizerImage = ConfigurationManager.AppSettings["ImageUrl"] + infoViewModel.ActivityInfo.OrganizerImage;
+            infoViewModel.ActivityInfo.RegTime = infoViewModel.ActivityInfo.ActivityInfoRegStartDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoRegStartDate) + ") " + infoViewModel.ActivityInfo.ActivityInfoRegStartDate.ToString("HH:mm") + " ~ " + infoViewModel.ActivityInfo.ActivityInfoRegEndDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoRegEndDate) + ") " + infoViewModel.ActivityInfo.ActivityInfoRegEndDate.ToString("HH:mm");
+            infoViewModel.ActivityInfo.InfoTime = infoViewModel.ActivityInfo.ActivityInfoTimeStartDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoTimeStartDate) + ") " + infoViewModel.ActivityInfo.ActivityInfoTimeStartDate.ToString("HH:mm") + " ~ " + infoViewModel.ActivityInfo.ActivityInfoTimeEndDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoTimeEndDate) + ") " + infoViewModel.ActivityInfo.ActivityInfoTimeEndDate.ToString("HH:mm");
+            infoViewModel.ActivityInfo.rightTime = infoViewModel.ActivityInfo.ActivityInfoRegStartDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoRegStartDate) + ") ~ " + infoViewModel.ActivityInfo.ActivityInfoRegEndDate.ToString("yyyy-MM-dd") + " (" + Week(infoViewModel.ActivityInfo.ActivityInfoRegEndDate) + ") ";
+            switch (infoViewModel.ActivityInfo.ActivityInfoTypes)
             {
                 case 1:
-                    activityInfoModel.ActivityInfo.ActivityInfoType = "實體活動";
+                    infoViewModel.ActivityInfo.ActivityInfoType = "實體活動";
                     break;
                 case 2:
-                    activityInfoModel.ActivityInfo.ActivityInfoType = "實體&線上同步活動";
+                    infoViewModel.ActivityInfo.ActivityInfoType = "實體&線上同步活動";
                     break;
                 case 3:
-                    activityInfoModel.ActivityInfo.ActivityInfoType = "線上活動";
+                    infoViewModel.ActivityInfo.ActivityInfoType = "線上活動";
                     break;
                 default:
                     break;
             }
 
-            activityInfoModel.ActivityInfo.Href = ConfigurationManager.AppSettings["EventHref"] + "home/apply/" + activityInfoModel.ActivityInfo.Href;
-            if (activityInfoModel.ActivityInfo.IsShowOrtherActivity)
+            infoViewModel.ActivityInfo.Href = ConfigurationManager.AppSettings["EventHref"] + "home/apply/" + infoViewModel.ActivityInfo.Href;
+            if (infoViewModel.ActivityInfo.IsShowOrtherActivity)
             {
-                string ortherurl = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/OrtherActivityInfo/" + activityInfoModel.ActivityInfo.ActivityID.ToString();
+                string ortherurl = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/OrtherActivityInfo/" + infoViewModel.ActivityInfo.ActivityID.ToString();
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 HttpResponseMessage response1 = httpClient.GetAsync(ortherurl).Result;
                 if (response1.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     string result = response1.Content.ReadAsStringAsync().Result;
-                    activityInfoModel.OrtherActivities = JsonConvert.DeserializeObject<List<ActivityInfoModel>>(result);
+                    infoViewModel.OrtherActivities = JsonConvert.DeserializeObject<List<ActivityInfoModel>>(result);
                 }
 
-                foreach (var item in activityInfoModel.OrtherActivities.ToList())
+                foreach (var item in infoViewModel.OrtherActivities.ToList())
                 {
                     switch (item.ActivityInfoTypes)
                     {
@@ -124,7 +124,7 @@ namespace EventRegister1.Controllers
                 }
             }
             ViewBag.isLogin = isLogin;
-            return View(activityInfoModel);
+            return View(infoViewModel);
         }
 
         /// <summary>

@@ -117,8 +117,8 @@ namespace EventRegister1.Controllers
             var member = MemberHelper.GetMember();
             if (member != null)
             {
-                var member1 = this.memberservice.GetMember(member.MemberID);
-                if (member1 != null)
+                var memberProfile = this.memberservice.GetMember(member.MemberID);
+                if (memberProfile != null)
                 {
                     isLogin = true;
                 }
@@ -139,8 +139,8 @@ namespace EventRegister1.Controllers
             bool isLogin = false;
             if (member != null)
             {
-                var member1 = this.memberservice.GetMember(member.MemberID);
-                if (member1 != null)
+                var memberProfile = this.memberservice.GetMember(member.MemberID);
+                if (memberProfile != null)
                 {
                     isLogin = true;
                 }
@@ -186,14 +186,14 @@ namespace EventRegister1.Controllers
             var member = MemberHelper.GetMember();
             if (member != null)
             {
-                var member1 = this.memberservice.GetMember(member.MemberID);
-                if (member1 != null)
+                var memberProfile = this.memberservice.GetMember(member.MemberID);
+                if (memberProfile != null)
                 {
                     ViewBag.IsLogin = true;
                     ViewBag.Name = string.IsNullOrWhiteSpace(member.UserName) ? member.NickName : member.UserName;
                     ViewBag.EMail = member.Email;
-                    ViewBag.HomePhone = member1.HomePhone;
-                    ViewBag.MobilePhone = member1.MobilePhone;
+                    ViewBag.HomePhone = memberProfile.HomePhone;
+                    ViewBag.MobilePhone = memberProfile.MobilePhone;
                     ViewBag.MemberID = member.MemberID;
                     isLogin = true;
                 }
@@ -252,8 +252,8 @@ namespace EventRegister1.Controllers
             bool isLogin = false;
             if (member != null)
             {
-                var member1 = this.memberservice.GetMember(member.MemberID);
-                if (member1 != null)
+                var memberProfile = this.memberservice.GetMember(member.MemberID);
+                if (memberProfile != null)
                 {
                     isLogin = true;
                 }

@@ -378,7 +378,7 @@ namespace EventRegister1.Controllers
             }
             ViewBag.MemberID = member.MemberID;
             ViewBag.isLogin = true;
-            RegisterCompleteDto registerViewModel = new RegisterCompleteDto();
+            RegisterCompleteDto registerCompleteDto = new RegisterCompleteDto();
             string url = ConfigurationManager.AppSettings["APIHref"] + "api/Activity/RegisterInfo/memberid/" + member.MemberID.ToString() + "/sessionid/" + id.ToString();
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -388,15 +388,15 @@ namespace EventRegister1.Controllers
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 string result = response.Content.ReadAsStringAsync().Result;
-                registerViewModel = JsonConvert.DeserializeObject<RegisterCompleteDto>(result);
+                registerCompleteDto = JsonConvert.DeserializeObject<RegisterCompleteDto>(result);
             }
 
 
-            registerViewModel.BannerWebImage = ConfigurationManager.AppSettings["ImageUrl"] + registerViewModel.BannerWebImage;
-            registerViewModel.BannerMobileImage = ConfigurationManager.AppSettings["ImageUrl"] + registerViewModel.BannerMobileImage;
-            registerViewModel.OrganizerImage = ConfigurationManager.AppSettings["ImageUrl"] + registerViewModel.OrganizerImage;
+            registerCompleteDto.BannerWebImage = ConfigurationManager.AppSettings["ImageUrl"] + registerCompleteDto.BannerWebImage;
+            registerCompleteDto.BannerMobileImage = ConfigurationManager.AppSettings["ImageUrl"] + registerCompleteDto.BannerMobileImage;
+            registerCompleteDto.OrganizerImage = ConfigurationManager.AppSettings["ImageUrl"] + registerCompleteDto.OrganizerImage;
             ViewBag.Name = string.IsNullOrWhiteSpace(member.UserName) ? member.NickName : member.UserName;
-            return View(registerViewModel);
+            return View(registerCompleteDto);
         }
 
 
